@@ -47,6 +47,7 @@ namespace Leap.Logging.Tests
     public class LoggingTests
     {
         private const string Separator = "**************************************************************************";
+        private const string InvalidEmailLogger = "<emailLogger name=\"mail\" sender=\"a@example.com\" receiver=\"b@example.com\" smtpServer=\"localhost\" port=\"0\" subject=\"s\" level=\"error\"/>";
         private static readonly string NL = Environment.NewLine;
         private static readonly string Dir = Path.Combine(Path.GetTempPath(), "leap-logging-" + Guid.NewGuid().ToString("N"));
         private static readonly string EventLogDir = Path.Combine(Dir, "eventlog");
@@ -224,7 +225,7 @@ namespace Leap.Logging.Tests
         public void FailuresAreReportedAndNothingThrows()
         {
             var allInvalid = "<fileLogger name=\"file\" file=\"\" maxSize=\"0\" enableRolling=\"false\" level=\"warn\"/>" +
-                "<emailLogger name=\"mail\" sender=\"a@example.com\" receiver=\"b@example.com\" smtpServer=\"localhost\" port=\"0\" subject=\"s\" level=\"error\"/>" +
+                InvalidEmailLogger +
                 "<eventLogger level=\"error\" logName=\"\" appName=\"LeapTestApp\"/><debugOutputLogger name=\"\" level=\"info\"/>";
             foreach (var elements in new[] { null, allInvalid })
             {
@@ -241,7 +242,7 @@ namespace Leap.Logging.Tests
         {
             var upper = Path.Combine(Dir, "upper.log");
             InDomain(FileLogger(upper, false, "WARN") +
-                "<emailLogger name=\"mail\" sender=\"a@example.com\" receiver=\"b@example.com\" smtpServer=\"localhost\" port=\"0\" subject=\"s\" level=\"error\"/>").LogEach("upper");
+                InvalidEmailLogger).LogEach("upper");
             var text = File.ReadAllText(upper);
             Assert.Contains("warn entry", text);
             Assert.DoesNotContain("info entry", text);
