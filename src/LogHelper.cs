@@ -92,7 +92,7 @@ namespace Leap.Logging
 		    if (config.EnableRolloing)
             {
                 // Rolls by size. Because AppendToFile is false, each start begins a fresh file,
-                // and two backups are kept.
+                // and maxBackups backups are kept.
                 var appender = new RollingFileAppender()
                 {
                     File = config.File,
@@ -100,7 +100,7 @@ namespace Leap.Logging
                     AppendToFile = false,
                     RollingStyle = RollingFileAppender.RollingMode.Size,
                     MaxFileSize = config.MaxSize,
-                    MaxSizeRollBackups = 2,
+                    MaxSizeRollBackups = config.MaxBackups,
                     StaticLogFileName = false
                 };
 

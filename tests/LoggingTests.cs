@@ -103,7 +103,7 @@ namespace Leap.Logging.Tests
         }
 
         [Fact]
-        public void RollingFileRollsAndKeepsTwoBackups()
+        public void RollingFileRollsAndKeepsConfiguredBackups()
         {
             var file = Path.Combine(Dir, "rolling.log");
             var worker = InDomain(FileLogger(file, true, "info", 400));
@@ -117,6 +117,16 @@ namespace Leap.Logging.Tests
             Assert.False(File.Exists(file + ".3"));
             Assert.Contains("fatal entry", File.ReadAllText(file));
             Assert.DoesNotContain(new[] { file, file + ".1", file + ".2" }, f => File.ReadAllText(f).Contains("debug entry"));
+
+            var three = Path.Combine(Dir, "three.log");
+            worker = InDomain(FileLogger(three, true, "info", 400).Replace("/>", " maxBackups=\"3\"/>"));
+            for (var i = 0; i < 5; i++)
+            {
+                worker.LogEach("rolling");
+            }
+
+            Assert.True(File.Exists(three + ".3"));
+            Assert.False(File.Exists(three + ".4"));
         }
 
         [Fact]

@@ -104,7 +104,7 @@ namespace Leap.Logging.Configuration
             }
         }
 
-        [ConfigurationProperty("maxBackups", IsRequired = false)]
+        [ConfigurationProperty("maxBackups", IsRequired = false, DefaultValue = 2)]
         public int MaxBackups
         {
             get
