@@ -128,18 +128,18 @@ namespace Leap.Logging
 			    File = config.File
 			};
 
-            var filter2 = new LevelMatchFilter
+            var levelMatchFilter = new LevelMatchFilter
             {
                 LevelToMatch = levels.ContainsKey(config.Level.ToLower()) ? levels[config.Level.ToLower()] : Level.All
             };
 
             fileAppender.ClearFilters();
-            fileAppender.AddFilter(filter2);
+            fileAppender.AddFilter(levelMatchFilter);
             // log4net checks the threshold before the filters, so events below this level never
             // reach the file.
-            fileAppender.Threshold = filter2.LevelToMatch;
+            fileAppender.Threshold = levelMatchFilter.LevelToMatch;
 			
-			filter2.ActivateOptions();
+			levelMatchFilter.ActivateOptions();
             fileAppender.ActivateOptions();
 
             return fileAppender;
