@@ -216,9 +216,7 @@ namespace Leap.Logging
         }
         public static Log GetLogger(string name)
         {
-            var log4netLog = LogManager.GetLogger(name);
-            var log = new Log(log4netLog);
-            return log;
+            return new Log(LogManager.GetLogger(name));
         }
 	}
 		
